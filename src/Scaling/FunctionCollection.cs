@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Comparer.Scaling
+{
+    class FunctionCollection
+    {
+        private List<AbstractFunction> Collection { get; set; }
+
+        public AbstractFunction Find(string name)
+        {
+            // The collection is rebuilt on each lookup, so XFunction is the only function that can
+            // be found by name.
+            Collection = new List<AbstractFunction> {
+                new XFunction()
+            };
+            var multiply = Collection.Where(x => x.Name == name)
+                                        .Select(x => x).FirstOrDefault();
+            if (multiply != null)
+            {
+                return multiply;
+            }
+            else
+            {
+                // An unknown name returns a new AbstractFunction instead of null, so callers need
+                // no null check.
+                return new AbstractFunction();
+            }
+        }
+
+        public FunctionCollection()
+        {
+        }
+    }
+}
