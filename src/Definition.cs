@@ -60,6 +60,7 @@ namespace Comparer
                 XmlDocument getDoc = new XmlDocument();
                 getDoc.XmlResolver = null;
                 getDoc.Load(reader);
+                reader.Close();
 
                 // For each include, the included file becomes the root and this file's top-level
                 // nodes are appended under it, so the base file's nodes come first and a later
@@ -71,10 +72,11 @@ namespace Comparer
                     XmlDocument childDOc = GetInclude(include.InnerText);
                     foreach(XmlNode xmlNode in getDoc.ChildNodes)
                     {
-                        // Top-level nodes of the including file are copied into the child
-                        // document; appending to getDoc itself would leave the include's own nodes
-                        // out.
-                        childDOc.DocumentElement.AppendChild(childDOc.ImportNode(xmlNode, true));
+                        // Top-level nodes of the including file but its XML declaration are copied
+                        // into the child document; appending to getDoc itself would leave the
+                        // include's own nodes out.
+                        if (xmlNode.NodeType != XmlNodeType.XmlDeclaration)
+                            childDOc.DocumentElement.AppendChild(childDOc.ImportNode(xmlNode, true));
                     }
                     // Replacing getDoc inside the loop does not change the node list being
                     // iterated, which still belongs to the original including document.
@@ -102,6 +104,7 @@ namespace Comparer
                 XmlDocument getDoc = new XmlDocument();
                 getDoc.XmlResolver = null;
                 getDoc.Load(reader);
+                reader.Close();
 
                 var match = from x in getDoc.GetElementsByTagName("xmlid").Cast<XmlNode>()
                             where x.InnerText == name
@@ -203,9 +206,9 @@ namespace Comparer
                                 select x).Select(x => x.Value).FirstOrDefault();
                     map.Scale = new ValueScaling();
                     map.Axis = new List<AxisDescription>();
-                    // Every child node of the table becomes an axis, named by its name attribute,
-                    // which may be null.
-                    foreach (XmlNode child in table.ChildNodes.Cast<XmlNode>())
+                    // Every child element of the table becomes an axis, named by its name
+                    // attribute, which may be null.
+                    foreach (XmlNode child in table.ChildNodes.OfType<XmlElement>())
                     {
                         AxisDescription ax = new AxisDescription();
                         ax.Name = (from x in child.Attributes.Cast<XmlAttribute>()
@@ -257,9 +260,9 @@ namespace Comparer
                         }
                         else
                         {
-                            // An unknown scaling name is still recorded on the map's own empty
-                            // scaling so the name is not lost.
-                            aMap.Scale.Name = scaling;
+                            // An unknown scaling name is still recorded on an empty scaling of
+                            // the map's own so the name is not lost.
+                            aMap.Scale = new ValueScaling { Name = scaling };
                         }
                     }
                     foreach (AxisDescription axis in aMap.Axis)
@@ -276,7 +279,7 @@ namespace Comparer
             // The axis child is matched by its name attribute, so two axes with the same name both
             // read the first matching child.
             var query = from a in
-                            from node in table.ChildNodes.Cast<XmlNode>()
+                            from node in table.ChildNodes.OfType<XmlElement>()
                             from attrib in node.Attributes.Cast<XmlAttribute>()
                             select new { node, attrib }
                         where a.attrib.Name == "name" && a.attrib.Value == current.Name
@@ -328,9 +331,9 @@ namespace Comparer
                     }
                     else
                     {
-                        // Renames the current scale object; if it is shared from Scalings, that
-                        // shared entry is renamed too.
-                        current.Scale.Name = scaling;
+                        // The name is kept on an empty scaling of the axis's own, so a scaling
+                        // shared from Scalings is not renamed.
+                        current.Scale = new ValueScaling { Name = scaling };
                     }
                 }
             }

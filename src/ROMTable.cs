@@ -31,7 +31,7 @@ namespace Comparer
             control.Columns.Clear();
             control.Items.Clear();
 
-            if (aMap.Axis.Count > 0)
+            if (aMap.Axis != null && aMap.Axis.Count > 0)
             {
                 // Elements is decimal text while addresses are hex text; Int32.Parse throws on
                 // empty or malformed values, so descriptions should pass IsValid first.
@@ -112,7 +112,7 @@ namespace Comparer
             control.Columns.Clear();
             control.Items.Clear();
 
-            if (ReferenceMap.Axis.Count > 0)
+            if (ReferenceMap.Axis != null && ReferenceMap.Axis.Count > 0)
             {
                 int x = Int32.Parse(ReferenceMap.Axis[0].Elements);
                 int y = 1;
@@ -157,7 +157,7 @@ namespace Comparer
             control.Columns.Clear();
             control.Items.Clear();
 
-            if (ReferenceMap.Axis.Count > 0)
+            if (ReferenceMap.Axis != null && ReferenceMap.Axis.Count > 0)
             {
                 int x = Int32.Parse(ReferenceMap.Axis[0].Elements);
                 int y = 1;
@@ -202,11 +202,11 @@ namespace Comparer
             System.IO.FileInfo info = new System.IO.FileInfo(aPath);
             // The file is opened with FileShare.None, so the read fails while another handle holds
             // it open.
-            BinaryReader reader = new BinaryReader(info.Open(FileMode.Open, FileAccess.Read, FileShare.None));
-            reader.BaseStream.Seek(aOffset, SeekOrigin.Begin);
-            List<Byte> tmp = new List<Byte>(reader.ReadBytes(aSize * elementsize));
-            reader.Close();
-            return tmp;
+            using (BinaryReader reader = new BinaryReader(info.Open(FileMode.Open, FileAccess.Read, FileShare.None)))
+            {
+                reader.BaseStream.Seek(aOffset, SeekOrigin.Begin);
+                return new List<Byte>(reader.ReadBytes(aSize * elementsize));
+            }
         }
     }
 }

@@ -136,10 +136,10 @@ namespace Comparer
         }
         internal string CalculateDiff(byte[] reference, byte[] comparison, int index)
         {
-            // An index past the end of either image counts that side as 0, so images of different
-            // lengths can still be compared.
-            double refvalue = (index < reference.GetLength(0)) ? CalculateFromInt(reference, index) : 0;
-            double compvalue = (index < comparison.GetLength(0)) ? CalculateFromInt(comparison, index) : 0;
+            // An element past the end of either image counts that side as 0, so images of
+            // different lengths can still be compared.
+            double refvalue = ((index + 1) * Size <= reference.GetLength(0)) ? CalculateFromInt(reference, index) : 0;
+            double compvalue = ((index + 1) * Size <= comparison.GetLength(0)) ? CalculateFromInt(comparison, index) : 0;
             if (Format.Contains("X"))
             {
                 return ((long)(refvalue - compvalue)).ToString(GetFormat(Format));
@@ -153,18 +153,18 @@ namespace Comparer
 
         internal string CalculatePerc(byte[] reference, byte[] comparison, int index)
         {
-            double refvalue = (index < reference.GetLength(0)) ? CalculateFromInt(reference, index) : 0;
-            double compvalue = (index < comparison.GetLength(0)) ? CalculateFromInt(comparison, index) : 0;
+            double refvalue = ((index + 1) * Size <= reference.GetLength(0)) ? CalculateFromInt(reference, index) : 0;
+            double compvalue = ((index + 1) * Size <= comparison.GetLength(0)) ? CalculateFromInt(comparison, index) : 0;
+            // The difference is relative to the reference. For reference 200 and comparison 150,
+            // the result is 25; a reference of 0 gives no percentage, so that cell shows 0.
+            double perc = refvalue != 0 ? (refvalue - compvalue) / refvalue * 100 : 0;
             if (Format.Contains("X"))
             {
-                return ((long)((refvalue - compvalue) / refvalue * 100)).ToString(GetFormat(Format));
+                return ((long)perc).ToString(GetFormat(Format));
             }
             else
             {
-                // The difference is relative to the reference. For reference 200 and comparison
-                // 150, the result is 25.
-                double retd = (refvalue - compvalue) / refvalue * 100;
-                return retd.ToString(GetFormat(Format));
+                return perc.ToString(GetFormat(Format));
 
             }
         }

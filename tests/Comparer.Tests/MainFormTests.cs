@@ -54,6 +54,15 @@ namespace Comparer.Tests
             Assert.Equal(2, view.Items.Count);
             Assert.Equal("6", view.Items[0].SubItems[2].Text);
             Assert.Equal("8", view.Items[1].SubItems[2].Text);
+
+            // A map with no axis list shows nothing.
+            map.Axis = null;
+            ROMTable.FillTable(view, map, path);
+            Assert.Empty(view.Items);
+            ROMTable.FillTable(view, map, map);
+            Assert.Empty(view.Items);
+            ROMTable.FillTablePercent(view, map, map);
+            Assert.Empty(view.Items);
         }
     }
 }

@@ -44,5 +44,17 @@ namespace Comparer.Tests
             Assert.Equal("-2", Scaling("int16", "big", "x", "%.0f").CalculateFrom(new byte[] { 0xFF, 0xFE }, 0));
             Assert.Equal("00AB", Scaling("uint8", "big", "x", "%04X").CalculateFrom(new byte[] { 0xAB }, 0));
         }
+
+        [Fact]
+        public void ComparesAShorterImageAndAZeroReference()
+        {
+            ValueScaling scale = Scaling("uint16", "big", "x", "%.0f");
+            byte[] zero = { 0, 0 };
+            byte[] five = { 0, 5 };
+            // The second element of the shorter image is cut off, so that side counts as 0.
+            Assert.Equal("7", scale.CalculateDiff(new byte[] { 0, 200, 0, 7 }, new byte[] { 0, 150, 0 }, 1));
+            Assert.Equal("0", scale.CalculatePerc(zero, five, 0));
+            Assert.Equal("0000", Scaling("uint16", "big", "x", "%04X").CalculatePerc(zero, five, 0));
+        }
     }
 }
