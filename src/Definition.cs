@@ -57,33 +57,33 @@ namespace Comparer
                 // Read() moves the reader to its first node before Load, so the document is built
                 // from that position.
                 reader.Read();
-                XmlDocument getDoc = new XmlDocument();
-                getDoc.XmlResolver = null;
-                getDoc.Load(reader);
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.Load(reader);
                 reader.Close();
 
                 // For each include, the included file becomes the root and this file's top-level
                 // nodes are appended under it, so the base file's nodes come first and a later
                 // table of the same name follows its base entry.
-                foreach (XmlNode include in getDoc.GetElementsByTagName("include"))
+                foreach (XmlNode include in doc.GetElementsByTagName("include"))
                 {
                     // Recursion has no depth limit or cycle check, so two files including each
                     // other recurse until the stack overflows.
-                    XmlDocument childDOc = GetInclude(include.InnerText);
-                    foreach(XmlNode xmlNode in getDoc.ChildNodes)
+                    XmlDocument childDoc = GetInclude(include.InnerText);
+                    foreach(XmlNode xmlNode in doc.ChildNodes)
                     {
                         // Top-level nodes of the including file but its XML declaration are copied
-                        // into the child document; appending to getDoc itself would leave the
+                        // into the child document; appending to doc itself would leave the
                         // include's own nodes out.
                         if (xmlNode.NodeType != XmlNodeType.XmlDeclaration)
-                            childDOc.DocumentElement.AppendChild(childDOc.ImportNode(xmlNode, true));
+                            childDoc.DocumentElement.AppendChild(childDoc.ImportNode(xmlNode, true));
                     }
-                    // Replacing getDoc inside the loop does not change the node list being
+                    // Replacing doc inside the loop does not change the node list being
                     // iterated, which still belongs to the original including document.
-                    getDoc = childDOc;
+                    doc = childDoc;
                 }
 
-                return getDoc;
+                return doc;
             }
             else
             {
@@ -101,12 +101,12 @@ namespace Comparer
                 XmlTextReader reader = new XmlTextReader(path);
                 reader.XmlResolver = null;
                 reader.Read();
-                XmlDocument getDoc = new XmlDocument();
-                getDoc.XmlResolver = null;
-                getDoc.Load(reader);
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.Load(reader);
                 reader.Close();
 
-                var match = from x in getDoc.GetElementsByTagName("xmlid").Cast<XmlNode>()
+                var match = from x in doc.GetElementsByTagName("xmlid").Cast<XmlNode>()
                             where x.InnerText == name
                             select x;
                 XmlNode xmlNode = match.Where(x => (x != null)).Select(x => x).FirstOrDefault();

@@ -14,11 +14,11 @@ namespace Comparer.Scaling
             Collection = new List<AbstractFunction> {
                 new XFunction()
             };
-            var multiply = Collection.Where(x => x.Name == name)
+            var function = Collection.Where(x => x.Name == name)
                                         .Select(x => x).FirstOrDefault();
-            if (multiply != null)
+            if (function != null)
             {
-                return multiply;
+                return function;
             }
             else
             {
