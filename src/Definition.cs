@@ -109,7 +109,7 @@ namespace Comparer
                 var match = from x in doc.GetElementsByTagName("xmlid").Cast<XmlNode>()
                             where x.InnerText == name
                             select x;
-                XmlNode xmlNode = match.Where(x => (x != null)).Select(x => x).FirstOrDefault();
+                XmlNode xmlNode = match.FirstOrDefault();
                 if (xmlNode != null)
                 {
                     return path;
@@ -127,7 +127,7 @@ namespace Comparer
             var matchAddr = from x in doc.GetElementsByTagName("internalidaddress").Cast<XmlNode>()
                             where x.InnerText != null && x.InnerText != "0"
                             select x;
-            XmlNode idAddrNode = matchAddr.Where(x => (x != null)).Select(x => x).FirstOrDefault();
+            XmlNode idAddrNode = matchAddr.FirstOrDefault();
             if (idAddrNode != null)
             {
                 RomIdAddress = idAddrNode.InnerText;
@@ -135,7 +135,7 @@ namespace Comparer
             var matchId = from x in doc.GetElementsByTagName("internalidhex").Cast<XmlNode>()
                           where x.InnerText != null && x.InnerText != "0"
                           select x;
-            XmlNode idNode = matchId.Where(x => (x != null)).Select(x => x).FirstOrDefault();
+            XmlNode idNode = matchId.FirstOrDefault();
             if (idNode != null)
             {
                 RomId = idNode.InnerText;
@@ -143,7 +143,7 @@ namespace Comparer
             var matchMemModel = from x in doc.GetElementsByTagName("memmodel").Cast<XmlNode>()
                                 where x.InnerText != null && x.InnerText != "0"
                                 select x;
-            XmlNode memModelNode = matchMemModel.Where(x => (x != null)).Select(x => x).FirstOrDefault();
+            XmlNode memModelNode = matchMemModel.FirstOrDefault();
             if (memModelNode != null)
             {
                 MemoryModel = memModelNode.InnerText;
@@ -251,7 +251,7 @@ namespace Comparer
                     {
                         ValueScaling valueScaling =
                             (from x in Scalings where x.Name == scaling
-                                select x).Select(x => x).FirstOrDefault();
+                                select x).FirstOrDefault();
                         if (valueScaling != null)
                         {
                             // The map then shares the ValueScaling instance from Scalings rather
@@ -324,7 +324,7 @@ namespace Comparer
                     ValueScaling valueScaling =
                         (from x in Scalings
                             where x.Name == scaling
-                            select x).Select(x => x).FirstOrDefault();
+                            select x).FirstOrDefault();
                     if (valueScaling != null)
                     {
                         current.Scale = valueScaling;

@@ -46,8 +46,7 @@ namespace Comparer
                 // A 1D map keeps y = 1, so the map has x cells in a single data row.
                 int y = 1;
 
-                List<Byte> tmp = ROMTable.Read(fileName, xoffset, x, aMap.Axis[0].Scale.Size);
-                aMap.X = tmp.ToArray();
+                aMap.X = ROMTable.Read(fileName, xoffset, x, aMap.Axis[0].Scale.Size).ToArray();
 
                 ListViewItem item = control.Items.Add(" ");
                 control.Columns.Add("Header");
@@ -68,8 +67,7 @@ namespace Comparer
                     {
                         yoffset = yoffset - 65536;
                     }
-                    List<Byte> anotherTmp = ROMTable.Read(fileName, yoffset, y, aMap.Axis[1].Scale.Size);
-                    aMap.Y = anotherTmp.ToArray();
+                    aMap.Y = ROMTable.Read(fileName, yoffset, y, aMap.Axis[1].Scale.Size).ToArray();
                     for (int i = 0; i < y; ++i )
                         control.Items.Add(aMap.Axis[1].Scale.CalculateFrom(aMap.Y, i));
                 }
@@ -85,8 +83,7 @@ namespace Comparer
                 // bytes reads 256 bytes.
                 int sizeOfArray = x * y;
 
-                List<Byte> data = ROMTable.Read(fileName, offset, sizeOfArray, aMap.Scale.Size);
-                aMap.Data = data.ToArray();
+                aMap.Data = ROMTable.Read(fileName, offset, sizeOfArray, aMap.Scale.Size).ToArray();
                 
                 int count = 0;
                 // Data is consumed with Y varying fastest: cell count goes to row j + 1 under
@@ -199,7 +196,7 @@ namespace Comparer
         /// </summary>
         public static List<Byte> Read(string aPath, int aOffset, int aSize, int elementsize)
         {
-            System.IO.FileInfo info = new System.IO.FileInfo(aPath);
+            FileInfo info = new FileInfo(aPath);
             // The file is opened with FileShare.None, so the read fails while another handle holds
             // it open.
             using (BinaryReader reader = new BinaryReader(info.Open(FileMode.Open, FileAccess.Read, FileShare.None)))

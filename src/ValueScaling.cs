@@ -93,8 +93,7 @@ namespace Comparer
             }
             else
             {
-                double retd = CalculateFromInt(value, index);
-                return retd.ToString(GetFormat(Format));
+                return CalculateFromInt(value, index).ToString(GetFormat(Format));
             }
 
         }
@@ -146,8 +145,7 @@ namespace Comparer
             }
             else
             {
-                double retd = refvalue - compvalue;
-                return retd.ToString(GetFormat(Format));
+                return (refvalue - compvalue).ToString(GetFormat(Format));
             }
         }
 

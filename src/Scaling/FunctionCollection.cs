@@ -15,7 +15,7 @@ namespace Comparer.Scaling
                 new XFunction()
             };
             var function = Collection.Where(x => x.Name == name)
-                                        .Select(x => x).FirstOrDefault();
+                                        .FirstOrDefault();
             if (function != null)
             {
                 return function;
